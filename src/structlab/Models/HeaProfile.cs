@@ -1,0 +1,9 @@
+namespace StructLab.Models
+{
+    public sealed class HeaProfile : SectionProfile
+    {
+        public HeaProfile()
+        {
+        }
+    }
+}

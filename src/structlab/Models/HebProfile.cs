@@ -1,0 +1,9 @@
+namespace StructLab.Models
+{
+    public sealed class HebProfile : SectionProfile
+    {
+        public HebProfile()
+        {
+        }
+    }
+}

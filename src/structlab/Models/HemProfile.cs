@@ -1,0 +1,9 @@
+namespace StructLab.Models
+{
+    public sealed class HemProfile : SectionProfile
+    {
+        public HemProfile()
+        {
+        }
+    }
+}
