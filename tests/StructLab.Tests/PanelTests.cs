@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using StructLab.Services;
 using Xunit;
@@ -46,6 +47,20 @@ namespace StructLab.Tests
                     var sizes = s.Items(Lines, "Profile Size");
                     Assert.NotEmpty(sizes);
                     Assert.All(sizes, size => Assert.NotNull(Lookup(type, size)));
+                }
+            }
+        }
+
+        [Fact]
+        public void Every_material_of_the_panel_finds_its_family_render_material()
+        {
+            var families = new[] { "Solid Timber", "Glulam", "Baubuche", "LVL", "CLT", "OSB", "Concrete", "Steel" };
+            using (var s = new Session().Open())
+            {
+                foreach (var material in s.Items(Lines, "Material").Concat(s.Items(1, "Material")))
+                {
+                    var file = Path.GetFileNameWithoutExtension(MaterialLoader.FindBestRmtlPath(material));
+                    Assert.Equal(families.Single(f => material.StartsWith(f)), file);
                 }
             }
         }
