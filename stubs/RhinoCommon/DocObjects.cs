@@ -18,7 +18,6 @@ namespace Rhino.DocObjects
         public Color Color { get; set; } = Color.Black;
         public Guid ParentLayerId { get; set; }
         public Guid Id { get; internal set; }
-        public int Index { get; internal set; } = -1;
         public string FullPath { get; internal set; }
     }
 
@@ -35,17 +34,16 @@ namespace Rhino.DocObjects
             if (layer.ParentLayerId != Guid.Empty && parent == null) return -1;
 
             layer.Id = Guid.NewGuid();
-            layer.Index = _layers.Count;
             layer.FullPath = parent == null ? layer.Name : parent.FullPath + "::" + layer.Name;
             _layers.Add(layer);
-            return layer.Index;
+            return _layers.Count - 1;
         }
 
         /// <summary>Finds a layer by its full path, "Parent::Child", resolved through the parents.</summary>
         public int FindByFullPath(string layerPath, int notFoundReturnValue)
         {
-            var layer = _layers.FirstOrDefault(l => string.Equals(l.FullPath, layerPath, StringComparison.OrdinalIgnoreCase));
-            return layer == null ? notFoundReturnValue : layer.Index;
+            int index = _layers.FindIndex(l => string.Equals(l.FullPath, layerPath, StringComparison.OrdinalIgnoreCase));
+            return index < 0 ? notFoundReturnValue : index;
         }
     }
 
@@ -91,9 +89,6 @@ namespace Rhino.DocObjects
         public Guid Id { get; }
         public GeometryBase Geometry { get; }
         public ObjectAttributes Attributes { get; internal set; }
-
-        /// <summary>1 when selected, 0 when not.</summary>
-        public int IsSelected(bool checkSubObjects) => Selected ? 1 : 0;
     }
 
     public sealed class ObjectTable : IEnumerable<RhinoObject>

@@ -93,7 +93,6 @@ namespace Rhino.Geometry
 
         public Point3d Min { get; }
         public Point3d Max { get; }
-        public bool IsValid => Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
         public Vector3d Diagonal => Max - Min;
 
         public Point3d[] GetCorners()
