@@ -136,7 +136,7 @@ namespace Rhino.Geometry
             return true;
         }
 
-        internal static Plane PerpendicularPlane(Point3d origin, Vector3d tangent)
+        private static Plane PerpendicularPlane(Point3d origin, Vector3d tangent)
         {
             var up = Math.Abs(tangent.Z) > 1.0 - 1e-9 ? Vector3d.YAxis : Vector3d.ZAxis;
             var y = (up - tangent * (up * tangent)).Unit();

@@ -122,7 +122,6 @@ namespace Rhino.Geometry
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
 
         public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
-        internal Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
         internal double DistanceTo(Point3d p) => (p - Origin) * ZAxis;
 
         internal void ClosestParameter(Point3d p, out double u, out double v)
