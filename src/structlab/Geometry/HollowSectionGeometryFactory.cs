@@ -58,7 +58,7 @@ namespace StructLab.Geometry
 
             Plane startPlane;
 
-            if (!rail.FrameAt(t0, out startPlane))
+            if (!rail.PerpendicularFrameAt(t0, out startPlane))
             {
                 log = "Could not compute start frame on rail.";
                 return false;
@@ -111,7 +111,7 @@ namespace StructLab.Geometry
 
             Plane endPlane;
 
-            if (!rail.FrameAt(t1, out endPlane))
+            if (!rail.PerpendicularFrameAt(t1, out endPlane))
             {
                 log = "Could not compute end frame on rail.";
                 return false;
