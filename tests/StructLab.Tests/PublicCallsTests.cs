@@ -10,7 +10,7 @@ namespace StructLab.Tests
     public class PublicCallsTests
     {
         [Fact]
-        public void TryCreateRhsSolidAlongRail_sweeps_an_open_rail_into_one_solid()
+        public void TryCreateRhsSolidAlongRail_sweeps_an_open_or_closed_rail_into_one_solid()
         {
             var profile = ProfileCatalogProvider.Rhs.TryGet("RHS 200x100x8");
             var rail = new LineCurve(new Point3d(0, 0, 0), new Point3d(3000, 0, 0));
@@ -19,6 +19,11 @@ namespace StructLab.Tests
             Assert.True(brep.IsSolid);
             var size = brep.GetBoundingBox(true).Diagonal;
             Assert.Equal(new[] { 3000.0, 100, 200 }, new[] { size.X, size.Y, size.Z });
+
+            var ring = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(3000, 0, 0), new Point3d(3000, 3000, 0), new Point3d(0, 3000, 0), new Point3d(0, 0, 0) });
+            Assert.True(HollowSectionGeometryFactory.TryCreateRhsSolidAlongRail(profile, ring, out brep, out log), log);
+            Assert.True(brep.IsSolid);
+            Assert.Contains(brep.Vertices, v => Math.Abs(v.Location.Z - (profile.H / 2 - profile.T)) < 1e-6);
         }
 
         [Fact]

@@ -100,6 +100,9 @@ namespace StructLab.Geometry
 
                 brep = joined[0];
 
+                for (int i = 1; i < joined.Length; i++)
+                    brep.Append(joined[i]);
+
                 if (!brep.IsSolid)
                 {
                     log = "Joined result is not solid (closed rail).";

@@ -136,6 +136,8 @@ namespace Rhino.Geometry
             return true;
         }
 
+        public void Append(Brep other) => _faces.AddRange(other._faces);
+
         /// <summary>Leaves the faces as they are.</summary>
         public bool MergeCoplanarFaces(double tolerance) => false;
 
