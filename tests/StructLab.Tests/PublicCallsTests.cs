@@ -60,6 +60,20 @@ namespace StructLab.Tests
             Assert.Equal(0.0, xform[2, 3]);
         }
 
+        [Fact]
+        public void SurfaceAlignment_helpers_read_a_vertical_plate_by_its_large_faces_and_keep_the_target_normal()
+        {
+            var diamond = new PolylineCurve(new[] { new Point3d(0, 0, -1000), new Point3d(0, 50, 0), new Point3d(0, 0, 1000), new Point3d(0, -50, 0), new Point3d(0, 0, -1000) });
+            var part = Brep.CreateFromOffsetFace(Brep.CreatePlanarBreps(new[] { diamond }, 0.001)[0].Faces[0], 10, 0.001, false, true);
+            Assert.True(SurfaceAlignment.TryGetTopBottomFaces(part, 0.001, out var top, out var bottom));
+            Assert.Equal(new[] { 1.0, -1 }, new[] { top.NormalAt(0, 0).X, bottom.NormalAt(0, 0).X });
+
+            var plane = new Plane(Point3d.Origin, new Vector3d(1, 0, -1), Vector3d.YAxis);
+            var normal = plane.ZAxis;
+            SurfaceAlignment.StabilizePlaneAxes(Plate(0).ToBrep().Faces[0], ref plane);
+            Assert.True((plane.ZAxis - normal).Length < 1e-9);
+        }
+
         private static PlaneSurface Plate(double z) =>
             new PlaneSurface(new Plane(new Point3d(0, 0, z), Vector3d.XAxis, Vector3d.YAxis), new Interval(0, 1000), new Interval(0, 500));
     }

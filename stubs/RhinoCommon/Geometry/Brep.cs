@@ -74,6 +74,7 @@ namespace Rhino.Geometry
         }
 
         internal BrepFace Map(Func<Point3d, Point3d> f) => new BrepFace(Loops.Select(l => l.Select(f).ToList()).ToList());
+        internal BrepFace Flipped() => new BrepFace(Loops.Select(l => Enumerable.Reverse(l).ToList()).ToList());
 
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Loops.SelectMany(l => l));
         public override Brep ToBrep() => new Brep(new[] { Map(p => p) });
@@ -195,14 +196,14 @@ namespace Rhino.Geometry
         /// <summary>Not available in this kernel: reports failure.</summary>
         public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance) => null;
 
-        /// <summary>Thickens a planar face by the signed distance, to one side or to both, into a solid.</summary>
+        /// <summary>Thickens a planar face by the signed distance, to one side or to both, into a solid whose faces point out.</summary>
         public static Brep CreateFromOffsetFace(BrepFace face, double offsetDistance, double offsetTolerance, bool bothSides, bool createSolid)
         {
             if (face == null || Math.Abs(offsetDistance) <= Tiny) return null;
             var n = face.Frame.ZAxis;
             var bottom = face.Map(p => p - n * (bothSides ? offsetDistance : 0.0));
             var top = face.Map(p => p + n * offsetDistance);
-            var faces = new List<BrepFace> { bottom, top };
+            var faces = new List<BrepFace> { bottom.Flipped(), top };
             for (int l = 0; l < bottom.Loops.Count; l++)
             {
                 var b = bottom.Loops[l];
@@ -213,7 +214,7 @@ namespace Rhino.Geometry
                     faces.Add(new BrepFace(new List<List<Point3d>> { new List<Point3d> { b[i], b[j], t[j], t[i] } }));
                 }
             }
-            return new Brep(faces);
+            return new Brep(offsetDistance > 0 ? faces : faces.Select(f => f.Flipped()));
         }
 
         internal static Vector3d Newell(IList<Point3d> loop)

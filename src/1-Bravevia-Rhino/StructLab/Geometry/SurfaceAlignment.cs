@@ -244,7 +244,7 @@ namespace StructLab.Geometry
                         if (fi.Normal.Y < minNegY) { minNegY = fi.Normal.Y; negYBest = fi; }
                     }
 
-                    if (sumAx >= sumAy)
+                    if (sumAy >= sumAx)
                     {
                         posZ = posYBest ?? posZ;
                         negZ = negYBest ?? negZ;
@@ -400,6 +400,8 @@ namespace StructLab.Geometry
                     x = Vector3d.CrossProduct(plane.ZAxis, any);
                 }
 
+                x -= plane.ZAxis * (x * plane.ZAxis);
+                x.Unitize();
                 var y = Vector3d.CrossProduct(plane.ZAxis, x);
                 y.Unitize();
                 plane = new Plane(plane.Origin, x, y);
