@@ -14,7 +14,7 @@ namespace StructLab.Services
             if (p == null) return;
 
             if (p.H <= 0 || p.B <= 0 || p.Tw <= 0 || p.Tf <= 0)
-                throw new ArgumentOutOfRangeException("Profile dimensions must be > 0 for H, B, Tw, Tf.");
+                throw new ArgumentOutOfRangeException(nameof(p), "Profile dimensions must be > 0 for H, B, Tw, Tf.");
 
             // r1 negativo não faz sentido
             if (p.R1 < 0)
