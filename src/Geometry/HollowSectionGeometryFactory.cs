@@ -42,11 +42,11 @@ namespace StructLab.Geometry
 
             Curve outerWxy;
             Curve innerWxy;
-            string log2;
+            string sectionLog;
 
-            if (!BuildRhsSectionCurves(p, out outerWxy, out innerWxy, out log2))
+            if (!BuildRhsSectionCurves(p, out outerWxy, out innerWxy, out sectionLog))
             {
-                log = "Profile build failed: " + log2;
+                log = "Profile build failed: " + sectionLog;
                 return false;
             }
 
@@ -185,8 +185,6 @@ namespace StructLab.Geometry
                 return false;
             }
 
-            double outerRadius = ri;
-
             double halfB = 0.5 * B;
             double halfH = 0.5 * H;
 
@@ -218,7 +216,7 @@ namespace StructLab.Geometry
                 y0: -innerHalfH,
                 x1: innerHalfB,
                 y1: innerHalfH,
-                r: outerRadius,
+                r: ri,
                 ccw: false);
 
             if (inner == null || !inner.IsClosed)

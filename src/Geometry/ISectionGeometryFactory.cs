@@ -38,37 +38,37 @@ namespace StructLab.Geometry
         {
             profilePlane = Plane.WorldXY;
 
-            double H = 0.5 * p.H;
-            double B = 0.5 * p.B;
-            double HSModified = H - p.Tf;
+            double halfH = 0.5 * p.H;
+            double halfB = 0.5 * p.B;
+            double innerHalfH = halfH - p.Tf;
 
             double TwHalf = 0.5 * p.Tw;
             double R = p.R1 < 0.0 ? 0.0 : p.R1;
 
-            var p0 = new Point3d(B, H, 0.0);
-            var p1 = new Point3d(-B, H, 0.0);
-            var p2 = new Point3d(-B, HSModified, 0.0);
-            var p3 = new Point3d(-B, -HSModified, 0.0);
-            var p4 = new Point3d(-B, -H, 0.0);
-            var p5 = new Point3d(B, -H, 0.0);
-            var p6 = new Point3d(B, -HSModified, 0.0);
-            var p7 = new Point3d(B, HSModified, 0.0);
+            var p0 = new Point3d(halfB, halfH, 0.0);
+            var p1 = new Point3d(-halfB, halfH, 0.0);
+            var p2 = new Point3d(-halfB, innerHalfH, 0.0);
+            var p3 = new Point3d(-halfB, -innerHalfH, 0.0);
+            var p4 = new Point3d(-halfB, -halfH, 0.0);
+            var p5 = new Point3d(halfB, -halfH, 0.0);
+            var p6 = new Point3d(halfB, -innerHalfH, 0.0);
+            var p7 = new Point3d(halfB, innerHalfH, 0.0);
 
-            var p8 = new Point3d(-(TwHalf + R), HSModified, 0.0);
-            var p9 = new Point3d(-TwHalf, HSModified - R, 0.0);
-            var p10 = new Point3d(-(TwHalf + R), HSModified - R, 0.0);
+            var p8 = new Point3d(-(TwHalf + R), innerHalfH, 0.0);
+            var p9 = new Point3d(-TwHalf, innerHalfH - R, 0.0);
+            var p10 = new Point3d(-(TwHalf + R), innerHalfH - R, 0.0);
 
-            var p11 = new Point3d(-TwHalf, -HSModified + R, 0.0);
-            var p12 = new Point3d(-(TwHalf + R), -HSModified, 0.0);
-            var p13 = new Point3d(-(TwHalf + R), -HSModified + R, 0.0);
+            var p11 = new Point3d(-TwHalf, -innerHalfH + R, 0.0);
+            var p12 = new Point3d(-(TwHalf + R), -innerHalfH, 0.0);
+            var p13 = new Point3d(-(TwHalf + R), -innerHalfH + R, 0.0);
 
-            var p14 = new Point3d(TwHalf + R, -HSModified, 0.0);
-            var p15 = new Point3d(TwHalf, -HSModified + R, 0.0);
-            var p16 = new Point3d(TwHalf + R, -HSModified + R, 0.0);
+            var p14 = new Point3d(TwHalf + R, -innerHalfH, 0.0);
+            var p15 = new Point3d(TwHalf, -innerHalfH + R, 0.0);
+            var p16 = new Point3d(TwHalf + R, -innerHalfH + R, 0.0);
 
-            var p17 = new Point3d(TwHalf, HSModified - R, 0.0);
-            var p18 = new Point3d(TwHalf + R, HSModified, 0.0);
-            var p19 = new Point3d(TwHalf + R, HSModified - R, 0.0);
+            var p17 = new Point3d(TwHalf, innerHalfH - R, 0.0);
+            var p18 = new Point3d(TwHalf + R, innerHalfH, 0.0);
+            var p19 = new Point3d(TwHalf + R, innerHalfH - R, 0.0);
 
             var segs = new List<Curve>();
 
@@ -84,8 +84,8 @@ namespace StructLab.Geometry
             }
             else
             {
-                var rightEdgeTop = new Point3d(-TwHalf, HSModified, 0.0);
-                var rightEdgeBot = new Point3d(-TwHalf, -HSModified, 0.0);
+                var rightEdgeTop = new Point3d(-TwHalf, innerHalfH, 0.0);
+                var rightEdgeBot = new Point3d(-TwHalf, -innerHalfH, 0.0);
 
                 segs.Add(new LineCurve(p2, rightEdgeTop));
                 segs.Add(new LineCurve(rightEdgeTop, rightEdgeBot));
@@ -107,8 +107,8 @@ namespace StructLab.Geometry
             }
             else
             {
-                var leftEdgeBot = new Point3d(TwHalf, -HSModified, 0.0);
-                var leftEdgeTop = new Point3d(TwHalf, HSModified, 0.0);
+                var leftEdgeBot = new Point3d(TwHalf, -innerHalfH, 0.0);
+                var leftEdgeTop = new Point3d(TwHalf, innerHalfH, 0.0);
 
                 segs.Add(new LineCurve(leftEdgeBot, leftEdgeTop));
                 p18 = leftEdgeTop;
@@ -146,8 +146,8 @@ namespace StructLab.Geometry
 
             int segCount = 1;
 
-            if (crv is PolyCurve)
-                segCount = ((PolyCurve)crv).SegmentCount;
+            if (crv is PolyCurve polyCurve)
+                segCount = polyCurve.SegmentCount;
 
             RhinoApp.WriteLine(
                 $"[HEA] Check: Closed={crv.IsClosed}, Planar={crv.IsPlanar()}, Segs={segCount}");
