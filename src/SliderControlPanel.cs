@@ -419,10 +419,9 @@ namespace StructLab
 
         private void UpdateProfileSizeOptions()
         {
-            var typeUpper = _selectedProfileType;
             IList<string> names;
 
-            if (string.Equals(typeUpper, "RHS", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(_selectedProfileType, "RHS", StringComparison.OrdinalIgnoreCase))
             {
                 names = ProfileCatalogProvider.Rhs?.Names() ?? new List<string>();
                 if (names == null || names.Count == 0)
@@ -434,7 +433,7 @@ namespace StructLab
                 _profSizeDD.DataStore = names;
                 _profSizeDD.SelectedIndex = (names != null && names.Count > 0) ? 0 : -1;
             }
-            else if (string.Equals(typeUpper, "SHS", StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(_selectedProfileType, "SHS", StringComparison.OrdinalIgnoreCase))
             {
                 names = ProfileCatalogProvider.Shs?.Names() ?? new List<string>();
                 if (names == null || names.Count == 0)
@@ -446,7 +445,7 @@ namespace StructLab
                 _profSizeDD.DataStore = names;
                 _profSizeDD.SelectedIndex = (names != null && names.Count > 0) ? 0 : -1;
             }
-            else if (string.Equals(typeUpper, "HEA", StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(_selectedProfileType, "HEA", StringComparison.OrdinalIgnoreCase))
             {
                 names = new List<string>
                 {
@@ -457,7 +456,7 @@ namespace StructLab
                 _profSizeDD.DataStore = names;
                 _profSizeDD.SelectedIndex = 5; // HEA 200 preselected
             }
-            else if (string.Equals(typeUpper, "HEB", StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(_selectedProfileType, "HEB", StringComparison.OrdinalIgnoreCase))
             {
                 names = new List<string>
                 {
@@ -468,7 +467,7 @@ namespace StructLab
                 _profSizeDD.DataStore = names;
                 _profSizeDD.SelectedIndex = 5; // HEB 200 preselected
             }
-            else if (string.Equals(typeUpper, "HEM", StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(_selectedProfileType, "HEM", StringComparison.OrdinalIgnoreCase))
             {
                 names = new List<string>
                 {
@@ -479,7 +478,7 @@ namespace StructLab
                 _profSizeDD.DataStore = names;
                 _profSizeDD.SelectedIndex = 5; // HEM 200 preselected
             }
-            else if (string.Equals(typeUpper, "IPE", StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(_selectedProfileType, "IPE", StringComparison.OrdinalIgnoreCase))
             {
                 names = new List<string>
                 {
@@ -489,7 +488,7 @@ namespace StructLab
                 _profSizeDD.DataStore = names;
                 _profSizeDD.SelectedIndex = 6; // IPE 200 preselected
             }
-            else if (string.Equals(typeUpper, "CHS", StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(_selectedProfileType, "CHS", StringComparison.OrdinalIgnoreCase))
             {
                 names = ProfileCatalogProvider.Chs?.Names() ?? new List<string>();
                 if (names == null || names.Count == 0)
@@ -817,8 +816,7 @@ namespace StructLab
                         if (!sourceLayerToDest.TryGetValue(originalLayerIndex, out int destLayerIndex))
                         {
                             string newLayerPath = "Rendered::" + originalLayerName;
-                            int actualNewLayerIndex = doc.Layers.FindByFullPath(newLayerPath, -1);
-                            destLayerIndex = actualNewLayerIndex;
+                            destLayerIndex = doc.Layers.FindByFullPath(newLayerPath, -1);
                             if (destLayerIndex < 0)
                             {
                                 var layerNew = new Layer { Name = originalLayerName };
@@ -847,14 +845,14 @@ namespace StructLab
                                         _currentRhsProfile ?? _currentShsProfile);
 
                                     var outer = secs[0].DuplicateCurve();
-                                    var web = secs[1].DuplicateCurve();
+                                    var inner = secs[1].DuplicateCurve();
 
                                     // Uniform scale to model units
                                     if (unitScale != 1.0)
                                     {
                                         var scale = Transform.Scale(Point3d.Origin, unitScale);
                                         outer.Transform(scale);
-                                        web.Transform(scale);
+                                        inner.Transform(scale);
                                     }
 
                                     // Apply alignment in the local section plane
@@ -863,7 +861,7 @@ namespace StructLab
                                     {
                                         var t = Transform.Translation(tr);
                                         outer.Transform(t);
-                                        web.Transform(t);
+                                        inner.Transform(t);
                                     }
 
                                     // Frame at start & end of the rail
@@ -873,22 +871,22 @@ namespace StructLab
                                     if (!rail.PerpendicularFrameAt(rail.Domain.Max, out Plane railEnd))
                                         railEnd = railStart;
 
-                                    Transform lToStart = Transform.PlaneToPlane(Plane.WorldXY, railStart);
+                                    Transform toStart = Transform.PlaneToPlane(Plane.WorldXY, railStart);
 
                                     var outerStart = outer.DuplicateCurve();
-                                    outerStart.Transform(lToStart);
-                                    var webStart = web.DuplicateCurve();
-                                    webStart.Transform(lToStart);
+                                    outerStart.Transform(toStart);
+                                    var innerStart = inner.DuplicateCurve();
+                                    innerStart.Transform(toStart);
 
                                     // Sweep outer and inner boundaries separately along the rail
-                                    var sweepTmp = new SweepOneRail
+                                    var sweep = new SweepOneRail
                                     {
                                         AngleToleranceRadians = doc.ModelAngleToleranceRadians,
                                         SweepTolerance = doc.ModelAbsoluteTolerance,
                                         ClosedSweep = false
                                     };
-                                    Brep[] outerSweeps = sweepTmp.PerformSweep(rail, outerStart);
-                                    Brep[] innerSweeps = sweepTmp.PerformSweep(rail, webStart);
+                                    Brep[] outerSweeps = sweep.PerformSweep(rail, outerStart);
+                                    Brep[] innerSweeps = sweep.PerformSweep(rail, innerStart);
 
                                     if (outerSweeps == null || outerSweeps.Length == 0 ||
                                         innerSweeps == null || innerSweeps.Length == 0)
@@ -1083,21 +1081,20 @@ namespace StructLab
                                     // Align section curve at local origin then transform to rail start
                                     Curve aligned = AlignmentUtil.ApplyAlignment(sectionCurve, alignment);
 
-                                    var frame = rail.PerpendicularFrameAt(rail.Domain.Min, out Plane railStartPlane);
-                                    if (!frame)
+                                    if (!rail.PerpendicularFrameAt(rail.Domain.Min, out Plane railStartPlane))
                                         railStartPlane = Plane.WorldXY;
 
                                     var toWorld = Transform.PlaneToPlane(Plane.WorldXY, railStartPlane);
                                     aligned.Transform(toWorld);
 
-                                    var sweeperInner = new SweepOneRail
+                                    var sweep = new SweepOneRail
                                     {
                                         AngleToleranceRadians = doc.ModelAngleToleranceRadians,
                                         SweepTolerance = doc.ModelAbsoluteTolerance,
                                         ClosedSweep = false
                                     };
 
-                                    Brep[] sweeps = sweeperInner.PerformSweep(rail, aligned);
+                                    Brep[] sweeps = sweep.PerformSweep(rail, aligned);
                                     if (sweeps != null && sweeps.Length > 0)
                                     {
                                         var joined = Brep.JoinBreps(new List<Brep>(sweeps), doc.ModelAbsoluteTolerance);
@@ -1188,17 +1185,17 @@ namespace StructLab
                         string materialName = _materialDD != null ? _materialDD.SelectedValue as string : null;
                         string rmtlPath = MaterialLoader.FindBestRmtlPath(materialName);
 
-                        int origMatIndex = -1;
-                        Guid origRenderMatId = Guid.Empty;
+                        int matIndex = -1;
+                        Guid renderMatId = Guid.Empty;
 
                         if (!string.IsNullOrEmpty(rmtlPath))
                         {
                             // Ensure/refresh the Rhino material from the RMTL file
-                            origMatIndex = MaterialLoader.EnsureFromRmtl(doc, materialName, rmtlPath, out origRenderMatId);
+                            matIndex = MaterialLoader.EnsureFromRmtl(doc, materialName, rmtlPath, out renderMatId);
                         }
                         else
                         {
-                            origRenderMatId = Guid.Empty;
+                            renderMatId = Guid.Empty;
                         }
 
                         // Clear any material refs on the new attributes
@@ -1206,17 +1203,17 @@ namespace StructLab
 
                         // Point to object material (not layer) and bind to the ensured material
                         attr.MaterialSource = ObjectMaterialSource.MaterialFromObject;  // object-level material
-                        if (origMatIndex >= 0)
-                            attr.MaterialIndex = origMatIndex;
+                        if (matIndex >= 0)
+                            attr.MaterialIndex = matIndex;
 
                         // Some exporters prefer a render-material id; set if API exposes it
-                        if (origRenderMatId != Guid.Empty)
+                        if (renderMatId != Guid.Empty)
                         {
                             try
                             {
                                 var pi = typeof(ObjectAttributes).GetProperty("RenderMaterialId");
                                 if (pi != null && pi.PropertyType == typeof(Guid) && pi.CanWrite)
-                                    pi.SetValue(attr, origRenderMatId, null);
+                                    pi.SetValue(attr, renderMatId, null);
                             }
                             catch (Exception ridEx)
                             {
@@ -1427,8 +1424,7 @@ namespace StructLab
                 dy = 0;
             }
 
-            var vec = (plane.XAxis * dx) + (plane.YAxis * dy);
-            return vec;
+            return (plane.XAxis * dx) + (plane.YAxis * dy);
         }
 
         private Brep SweepProfile(Curve rail, Curve profile)
@@ -1542,11 +1538,11 @@ namespace StructLab
                         if (obj.Geometry is Surface surfGeom)
                         {
                             // Wrap the surface as a Brep; it's a single-patch surface so Brep.Faces.Count == 1
-                            var brepTmp = surfGeom.ToBrep();
-                            if (brepTmp == null || brepTmp.Faces.Count == 0)
+                            var surfaceBrep = surfGeom.ToBrep();
+                            if (surfaceBrep == null || surfaceBrep.Faces.Count == 0)
                                 continue;
 
-                            face = brepTmp.Faces[0];
+                            face = surfaceBrep.Faces[0];
                         }
                         // 2) Single-face Brep case
                         else if (obj.Geometry is Brep brepGeom && brepGeom.Faces.Count == 1)
@@ -1571,8 +1567,8 @@ namespace StructLab
                         normal.Unitize();
 
                         // Sign of the normal's Z component; treated as +1 when the normal is horizontal
-                        double signXY = Math.Sign(normal.Z);
-                        if (signXY == 0) signXY = 1.0;
+                        double signZ = Math.Sign(normal.Z);
+                        if (signZ == 0) signZ = 1.0;
 
                         // Direction factor: +1 for bottom (grow with normal), -1 for top (recede along normal), 0 for centered
                         double dirZ = alignMode == AlignmentMode.Bottom
@@ -1596,7 +1592,7 @@ namespace StructLab
                             // Top / Bottom – signed in "bottom means up" convention
                             // Bottom => surface becomes bottom => offset by +|wall| along normal
                             // Top    => surface becomes top    => offset by -|wall| along normal
-                            double signedOffset = dirZ * signXY * full;
+                            double signedOffset = dirZ * signZ * full;
 
                             solid = Brep.CreateFromOffsetFace(
                                 face,
@@ -1631,8 +1627,7 @@ namespace StructLab
                         if (!sourceLayerToDest.TryGetValue(originalLayerIndex, out int destLayerIndex))
                         {
                             string newLayerPath = "Rendered::" + originalLayerName;
-                            int actualNewLayerIndex = doc.Layers.FindByFullPath(newLayerPath, -1);
-                            destLayerIndex = actualNewLayerIndex;
+                            destLayerIndex = doc.Layers.FindByFullPath(newLayerPath, -1);
                             if (destLayerIndex < 0)
                             {
                                 var layerNew = new Layer { Name = originalLayerName };
