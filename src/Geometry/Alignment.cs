@@ -3,13 +3,8 @@ using System.Runtime.CompilerServices;
 namespace StructLab.Geometry
 {
     /// <summary>
-    /// Two stages that work together GLOBALLY:
-    /// 1) ALIGNMENT (Centered/Top/Bottom) - synchronous, e.g: instantiation of rule.
-    ///    positions the definition to match the TARGET FRAME.
-    ///    a) The TARGET FRAME is simply a flat plane.
-    /// 2) FITTING (Pattern) - later, matches pitch/curvature on the target FRAME.
-    /// 
-    /// For, in this case a simple 3x3 spatial orientation matrices, we use an enum.
+    /// Where a Lines section sits on its rail: centred, on an edge or on a corner of a 3x3 grid.
+    /// AlignmentMode is the Surfaces tab's choice: centred on the surface, or on its top or bottom.
     /// </summary>
     public enum Alignment
     {

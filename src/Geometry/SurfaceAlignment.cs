@@ -60,7 +60,7 @@ namespace StructLab.Geometry
                 {
                     nTgt = GetAverageTargetNormal(target);
                 }
-                // If that failed too, fall back to world Z (so we don't just dump that Critter into the void)
+                // If that failed too, fall back to world Z
                 if (!nTgt.IsValid || nTgt.IsTiny()) nTgt = Vector3d.ZAxis;
                 nTgt.Unitize();
 
@@ -169,7 +169,7 @@ namespace StructLab.Geometry
                 half = 0.5 * (maxS - minS);          // true half-thickness along nDir
 
                 // If this collapses to near zero, treat as “no usable thickness”
-                return half >= 2.3283064365386963e-10;
+                return half >= RhinoMath.ZeroTolerance;
             }
             catch
             {

@@ -5,7 +5,6 @@ namespace StructLab.Services
 {
     /// <summary>
     /// Loads embedded catalogues once and exposes ready-to-use instances.
-    /// Adjust RES_* to your actual resource file names (case-sensitive).
     /// </summary>
     public static class ProfileCatalogProvider
     {
