@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Rhino;
 using Rhino.PlugIns;
 using Rhino.UI;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Rhino;
-using Rhino.Collections;
 using Rhino.Geometry;
 
 namespace StructLab.Geometry

@@ -100,18 +100,3 @@ namespace Rhino
         }
     }
 }
-
-// src/ imports these namespaces without using them; a namespace reaches another assembly only with a type in it.
-namespace Rhino.Collections
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Rhino.Runtime
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
