@@ -113,14 +113,6 @@ namespace Rhino.Geometry
         /// <summary>Leaves the curve as it is: nothing to simplify in a chain of points.</summary>
         public Curve Simplify(CurveSimplifyOptions options, double distanceTolerance, double angleToleranceRadians) => null;
 
-        /// <summary>Origin on the curve, X along the tangent, Y the world's up made perpendicular to it.</summary>
-        public bool FrameAt(double t, out Plane plane)
-        {
-            bool ok = PerpendicularFrameAt(t, out var frame);
-            plane = new Plane(frame.Origin, frame.ZAxis, frame.YAxis);
-            return ok;
-        }
-
         /// <summary>Origin on the curve, Z along the tangent, Y the world's up made perpendicular to it.</summary>
         public bool PerpendicularFrameAt(double t, out Plane plane)
         {
